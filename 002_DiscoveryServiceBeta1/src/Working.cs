@@ -262,10 +262,17 @@ namespace DiscoveryService_Beta1
             {
                 configure.Load();
 
-                // Caps the log at 50 MB (51200 KB); when full, entries older than 7 days are
-                // overwritten.
-                d.MaximumKilobytes = 51200;
-                d.ModifyOverflowPolicy(System.Diagnostics.OverflowAction.OverwriteOlder, 7);
+                try
+                {
+                    // Caps the log at 50 MB (51200 KB); when full, entries older than 7 days are
+                    // overwritten.
+                    d.MaximumKilobytes = 51200;
+                    d.ModifyOverflowPolicy(System.Diagnostics.OverflowAction.OverwriteOlder, 7);
+                }
+                catch (NotSupportedException)
+                {
+                    // Where the platform doesn't support them, the log keeps its own settings.
+                }
                 d.WriteEntry("<DiscoveryServices> : Service is started.", EventLogEntryType.SuccessAudit, DiscoveryServiceEventID);
                 
                 // SchedulingWeek[0] must be a hexadecimal string; bad input throws here and is

@@ -20,11 +20,18 @@ namespace Logger
 
                     s_EventLog = new System.Diagnostics.EventLog("Alririo Integration Manager");
                     s_EventLog.Source = "Alririo Integration Manager";
-                    // 51200 KB is 50 MB.
-                    s_EventLog.MaximumKilobytes = 51200;
-                    // When full, entries older than seven days are overwritten; size and policy
-                    // are set only when this call created the source.
-                    s_EventLog.ModifyOverflowPolicy(System.Diagnostics.OverflowAction.OverwriteOlder, 7);
+                    try
+                    {
+                        // 51200 KB is 50 MB.
+                        s_EventLog.MaximumKilobytes = 51200;
+                        // When full, entries older than seven days are overwritten; size and policy
+                        // are set only when this call created the source.
+                        s_EventLog.ModifyOverflowPolicy(System.Diagnostics.OverflowAction.OverwriteOlder, 7);
+                    }
+                    catch (System.NotSupportedException)
+                    {
+                        // Where the platform doesn't support them, the log keeps its own settings.
+                    }
                 }
                 else
                 {

@@ -34,10 +34,17 @@ namespace WindowsLogger
                 // existing log keeps its own settings.
                 if (needInitSetting)
                 {
-                    // 51200 KB is 50 MB. When the log is full, only entries older than seven days
-                    // are overwritten.
-                    s_EventLog.MaximumKilobytes = 51200;
-                    s_EventLog.ModifyOverflowPolicy(OverflowAction.OverwriteOlder, 7);
+                    try
+                    {
+                        // 51200 KB is 50 MB. When the log is full, only entries older than seven days
+                        // are overwritten.
+                        s_EventLog.MaximumKilobytes = 51200;
+                        s_EventLog.ModifyOverflowPolicy(OverflowAction.OverwriteOlder, 7);
+                    }
+                    catch (System.NotSupportedException)
+                    {
+                        // Where the platform doesn't support them, the log keeps its own settings.
+                    }
                 }
 
                 // For the first time, it will be failed. We have to release and retry it.
