@@ -18,7 +18,7 @@ namespace XMLLoader
         public List<string> SchedulingHour = new List<string>();
         public List<string> SchedulingMinute = new List<string>();
 
-        private string folderLocation = AppDomain.CurrentDomain.BaseDirectory;
+        private string folderLocation = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
 
         public void Save(List<string> Saved_BMCaccount, List<string> Saved_BMCpassword, List<string> Saved_IPstart, List<string> Saved_IPend, string Saved_RootMgntSVR, List<string> Saved_MgntSVR, List<string> Saved_MgntSVRIP, string Saved_SchedulingWeek, string Saved_SchedulingHour, string Saved_SchedulingMinute)
         {

@@ -7,7 +7,7 @@ namespace Alririo.Tests
 {
     public class XMLLoaderTests
     {
-        static readonly string File = AppDomain.CurrentDomain.BaseDirectory + "Configure.xml";
+        static readonly string File = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Configure.xml");
 
         [Fact]
         public void SaveThenLoadGivesBackEveryList()
