@@ -144,8 +144,9 @@ namespace PIM_Client
         /// <returns></returns>
         public object UpdateNodeProxyAgent(string node_id, string proxy_agent)
         {
-            string urlPath = "/nodes/ips";
-            method = "GET";
+            body = "{\"node\":{\"proxy_agent\":\"" + proxy_agent + "\"}}";
+            string urlPath = "/nodes/" + node_id;
+            method = "PUT";
             url = MakeBaseUrl(urlPath);
             return SendRequest();
         }

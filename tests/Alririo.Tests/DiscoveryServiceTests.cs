@@ -31,8 +31,8 @@ namespace Alririo.Tests
         public void ScheduledRunRegistersTheAlririoBmcOnce()
         {
             string state = ScomState.New();
-            using (var alririo = new BmcStandIn("127.0.0.2", "Alririo", "R2000"))
-            using (new BmcStandIn("127.0.0.3", "Other", "X100"))
+            using (var alririo = StandIn.Bmc("127.0.0.2", "Alririo", "R2000"))
+            using (StandIn.Bmc("127.0.0.3", "Other", "X100"))
             {
                 Configure("FE");
                 var service = new working();

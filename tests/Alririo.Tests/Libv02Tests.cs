@@ -9,8 +9,8 @@ namespace Alririo.Tests
         [Fact]
         public void PingFindsTheTwoBmcsOfTheRange()
         {
-            using (new BmcStandIn("127.0.0.2", "Alririo", "R2000"))
-            using (new BmcStandIn("127.0.0.3", "Other", "X100"))
+            using (StandIn.Bmc("127.0.0.2", "Alririo", "R2000"))
+            using (StandIn.Bmc("127.0.0.3", "Other", "X100"))
             {
                 var go = new Libv02();
                 go.RMCP_Ping("127.0.0.1", "127.0.0.4");
@@ -21,8 +21,8 @@ namespace Alririo.Tests
         [Fact]
         public void FruNeedsTheRightPasswordAndNamesItsMaker()
         {
-            using (new BmcStandIn("127.0.0.2", "Alririo", "R2000"))
-            using (new BmcStandIn("127.0.0.3", "Other", "X100"))
+            using (StandIn.Bmc("127.0.0.2", "Alririo", "R2000"))
+            using (StandIn.Bmc("127.0.0.3", "Other", "X100"))
             {
                 var go = new Libv02();
                 go.GetFRU("127.0.0.2", "admin", "wrong");
@@ -43,7 +43,7 @@ namespace Alririo.Tests
         [Fact]
         public void SetPEFPointsTheAlertsAtTheManagementServer()
         {
-            using (var bmc = new BmcStandIn("127.0.0.2", "Alririo", "R2000"))
+            using (var bmc = StandIn.Bmc("127.0.0.2", "Alririo", "R2000"))
             {
                 var go = new Libv02();
                 go.SetPEF("127.0.0.2", "127.0.0.1", "admin", "admin");

@@ -6,15 +6,21 @@ using System.Threading;
 
 namespace Alririo.Tests
 {
-    /// <summary>The BMC stand-in, started on a loopback address; its printed lines are kept.</summary>
-    sealed class BmcStandIn : IDisposable
+    /// <summary>A stand-in program of stubs/, run under mono until it says it listens; its printed lines are kept.</summary>
+    sealed class StandIn : IDisposable
     {
         readonly Process process;
         public readonly List<string> Lines = new List<string>();
 
-        public BmcStandIn(string ip, string maker, string product)
+        /// <summary>A BMC stand-in on a loopback address, with the user admin/admin.</summary>
+        public static StandIn Bmc(string ip, string maker, string product)
         {
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Bmc.exe") + "\" " + ip + " admin admin " + maker + " " + product)
+            return new StandIn("Bmc.exe", ip + " admin admin " + maker + " " + product);
+        }
+
+        public StandIn(string exe, string arguments)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "\" " + arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
