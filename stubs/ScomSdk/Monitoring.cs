@@ -87,7 +87,6 @@ namespace Microsoft.EnterpriseManagement.Monitoring
         }
 
         public string CustomField1 { get { return (string)element.Attribute("CustomField1"); } }
-        public string CustomField2 { get { return (string)element.Attribute("CustomField2"); } }
         public ManagementPackAlertSeverity Severity
         {
             get { return (ManagementPackAlertSeverity)Enum.Parse(typeof(ManagementPackAlertSeverity), (string)element.Attribute("Severity")); }
