@@ -25,15 +25,25 @@ namespace Alririo.Tests
                 new XAttribute("MonitoringObjectDisplayName", component), new XAttribute("ResolutionState", 0), new XAttribute("Severity", severity));
         }
 
+        /// <summary>
+        /// Reads the state while a parser of this process may write it: Mono holds one process to
+        /// the file's sharing rules, and a plain read would refuse the writer.
+        /// </summary>
+        static XDocument Load(string path)
+        {
+            using (var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                return XDocument.Load(file);
+        }
+
         public static XElement[] Events(string path, string component)
         {
-            return XDocument.Load(path).Root.Elements("Object")
+            return Load(path).Root.Elements("Object")
                 .Single(o => (string)o.Attribute("Class") == "Alririo.Server.OOB." + component).Elements("Event").ToArray();
         }
 
         public static string ResolutionState(string path, string pair)
         {
-            return XDocument.Load(path).Root.Elements("Alert").Single(a => (string)a.Attribute("CustomField1") == pair)
+            return Load(path).Root.Elements("Alert").Single(a => (string)a.Attribute("CustomField1") == pair)
                 .Attribute("ResolutionState").Value;
         }
     }
