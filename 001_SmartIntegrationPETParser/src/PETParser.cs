@@ -39,6 +39,7 @@ internal partial class PETParser : IDisposable
 			IDisposable petTable = m_PetTable as IDisposable;
 			if (petTable != null)
 				petTable.Dispose();
+			m_fillCount.Close();
 		}
 	}
 

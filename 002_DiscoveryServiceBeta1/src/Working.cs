@@ -165,9 +165,11 @@ namespace DiscoveryService_Beta1
 
                             // Monitored devices are fetched again for every listed controller, so
                             // a device registered earlier in this pass counts as already
-                            // monitored. GetMonitorObjects returns null when the connection fails,
-                            // and the foreach loop then throws.
+                            // monitored. GetMonitorObjects returns null when the connection fails;
+                            // the controller is then left as it is until the next run.
                             this.Monitor_objects = this.GetMonitorObjects(configure.RootMgntSVR[0].ToString());
+                            if (Monitor_objects == null)
+                                continue;
 
                             foreach (MonitoringObject MOTemp in Monitor_objects)
                             {
@@ -199,8 +201,8 @@ namespace DiscoveryService_Beta1
 
                                 // The device is registered through the local management group, not
                                 // through RootMgntSVR, which is used only for the lookup above.
-                                addToScomV01(go.BMC_IP[i].BMC_Ip, go.BMC_IP[i].BMC_Product_Name, OEM_NAME, "localhost");
-                                d.WriteEntry("<DiscoveryServices> : Server is discovered. ( BMC IP : " + go.BMC_IP[i].BMC_Ip + ", Product name : " + go.BMC_IP[i].BMC_Product_Name + ".)", EventLogEntryType.Information, DiscoveryServiceEventID);
+                                if (addToScomV01(go.BMC_IP[i].BMC_Ip, go.BMC_IP[i].BMC_Product_Name, OEM_NAME, "localhost"))
+                                    d.WriteEntry("<DiscoveryServices> : Server is discovered. ( BMC IP : " + go.BMC_IP[i].BMC_Ip + ", Product name : " + go.BMC_IP[i].BMC_Product_Name + ".)", EventLogEntryType.Information, DiscoveryServiceEventID);
                             }
 
                             // Reset so the next controller is checked from scratch.
@@ -312,11 +314,14 @@ namespace DiscoveryService_Beta1
             }
 
 
-            // Retrieve the class
-            MonitoringClass Device_monitoring_class = mg.GetMonitoringClass
-                (SystemMonitoringClass.NetworkDevice);
+            using (mg)
+            {
+                // Retrieve the class
+                MonitoringClass Device_monitoring_class = mg.GetMonitoringClass
+                    (SystemMonitoringClass.NetworkDevice);
 
-            return mg.GetMonitoringObjects(Device_monitoring_class);
+                return mg.GetMonitoringObjects(Device_monitoring_class);
+            }
         }
 
         /// <summary>
@@ -326,7 +331,7 @@ namespace DiscoveryService_Beta1
         /// <param name="strProductName"></param>
         /// <param name="strSystemContact"></param>
         /// <param name="MgntSVR"></param>
-        private void addToScomV01(String strIP, String strProductName, String strSystemContact, String MgntSVR)
+        private bool addToScomV01(String strIP, String strProductName, String strSystemContact, String MgntSVR)
         {
             String strSnmpSysLocation = "";
             String strHardDiskInfo = "";
@@ -345,9 +350,9 @@ namespace DiscoveryService_Beta1
             }
             catch
             {
-                // A connection failure skips registration silently; the caller still logs the
-                // device as discovered.
-                return;
+                // A connection failure skips registration, and the caller doesn't log the device
+                // as discovered.
+                return false;
             }
 
             #endregion
@@ -405,7 +410,8 @@ namespace DiscoveryService_Beta1
             #endregion
 
             RootMS.InsertRemotelyManagedDevices(moList);
-
+            mg.Dispose();
+            return true;
 
         }
     }

@@ -113,8 +113,11 @@ namespace InsertEvent
             int LevelID = 0;
             try
             {
-                // A new connection is opened on every call; connection failures are logged as
-                // warnings and reported through the return value, not as exceptions.
+                // A new connection is opened on every call, once the previous call's is closed;
+                // connection failures are logged as warnings and reported through the return
+                // value, not as exceptions.
+                if (mg != null)
+                    mg.Dispose();
                 mg = new ManagementGroup(mgSettings);
                 if (mg.IsConnected == false)
                 {
@@ -150,7 +153,7 @@ namespace InsertEvent
             strAlertObject = "<AlertObjectType>" + ObjectType + "</AlertObjectType>";
             strAlertID = "<AlertID>" + SensorNum +"_"+ SpecificTrapNum + "</AlertID>";
             strAlertName = "<AlertName>Hardware Health Alert: " + ObjectType + "</AlertName>";
-            strBMCIP = "<BMCIP>" + bmcIP + "</BMCIP>";
+            strBMCIP = "<BMCIP>" + SecurityElement.Escape(bmcIP) + "</BMCIP>";
 
             if (Assertion == true)
             {
@@ -208,12 +211,12 @@ namespace InsertEvent
                 }
             }
             string strEventMessage = strAlertDescription;
-            strAlertDescription = "<AlertDescription>" + strAlertDescription + "</AlertDescription>";
+            strAlertDescription = "<AlertDescription>" + SecurityElement.Escape(strAlertDescription) + "</AlertDescription>";
 
             //=============================================
             CustomMonitoringEvent tempMonitoringEvent = new CustomMonitoringEvent("Alririo.Server.OOB", (int)iSeverity);
-	        // The fields are concatenated without XML escaping, so an event text containing markup
-	        // characters changes the payload structure.
+	        // The event text and the address are escaped as XML text; the other fields come from
+	        // the maps and the trap's numbers.
 	        tempMonitoringEvent.EventData = "<Data>" + 
                                             strAlertObject + 
                                             strAlertID + 
@@ -300,6 +303,8 @@ namespace InsertEvent
 
             try
             {
+                if (mg != null)
+                    mg.Dispose();
                 mg = new ManagementGroup(mgSettings);
                 if (mg.IsConnected == false)
                 {

@@ -131,7 +131,10 @@ namespace PIM_Client
             }
             catch (Exception e)
             {
-                string errorMsg = "{\"result\":\"-1\",\"msg\":\"" + e.Message + "\"}";
+                // The error response's connection is released before the answer is built.
+                if (e is WebException && ((WebException)e).Response != null)
+                    ((WebException)e).Response.Close();
+                string errorMsg = "{\"result\":\"-1\",\"msg\":\"" + HttpUtility.JavaScriptStringEncode(e.Message) + "\"}";
                 var serializer = new JavaScriptSerializer();
                 serializer.RegisterConverters(new JavaScriptConverter[] { new DynamicJsonConverter() });
                 var Response = serializer.Deserialize(errorMsg, typeof(object));

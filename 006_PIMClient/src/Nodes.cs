@@ -1,7 +1,8 @@
 namespace PIM_Client
 {
     /// <summary>
-    /// Device calls. Ids form path segments, and field values are inserted into JSON unescaped.
+    /// Device calls. Ids form path segments, and field values other than the description are
+    /// inserted into JSON unescaped.
     /// </summary>
     public class Nodes: BaseClass
     {
@@ -49,13 +50,13 @@ namespace PIM_Client
             // for change.
             if (group_id == null)
             {
-                // A null describe concatenates as empty and sends "describe":"", which the
+                // A null describe encodes as empty and sends "describe":"", which the
                 // parameter note defines as "no change".
-                body = "{\"node\":{\"describe\":\"" + describe + "\"}}";
+                body = "{\"node\":{\"describe\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(describe) + "\"}}";
             }
             else
             {
-                body = "{\"node\":{\"describe\":\"" + describe + "\",\"group_id\":\"" + group_id + "\"}}";
+                body = "{\"node\":{\"describe\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(describe) + "\",\"group_id\":\"" + group_id + "\"}}";
             }
             
             string urlPath = "/nodes/" + node_id;

@@ -84,14 +84,16 @@ namespace WindowsServiceHandler
             catch (System.ComponentModel.Win32Exception winEx)
             {
                 m_WinLogger.WriteEntry(winEx.Message, System.Diagnostics.EventLogEntryType.Warning);
+                return -1;
             }
             catch
             {
                 m_WinLogger.WriteEntry("Service:" + serviceName + " can't be started. It might be disabled. Please check Services List.", System.Diagnostics.EventLogEntryType.Warning);
+                return -1;
             }
-            // Always returns 0, whether the start succeeded or failed; a failure only shows up as
-            // a warning in the event log. Start does not wait for Running, so after the 400 ms
-            // pause the service may still be StartPending.
+            // Returns 0 once the start is sent and -1 when it fails, with a warning in the event
+            // log. Start does not wait for Running, so after the 400 ms pause the service may
+            // still be StartPending.
             return 0;
         }
 
@@ -143,10 +145,10 @@ namespace WindowsServiceHandler
             //Sleep for 2 seconds.
             Thread.Sleep(2000);
             //Calling start service
-            StartPIMService();
+            int started = StartPIMService();
             // Both steps swallow their own errors, so a failed stop still goes on to a start
-            // attempt, and the result is always 0.
-            return 0;
+            // attempt; the result is the start's.
+            return started;
         }
 
         #endregion

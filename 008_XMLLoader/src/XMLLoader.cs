@@ -81,6 +81,7 @@ namespace XMLLoader
             }
             catch (Exception)
             {
+                writer.Close();
             }
         }
 
@@ -123,6 +124,8 @@ namespace XMLLoader
             }
             catch (Exception)
             {
+                // A file that can't be read whole leaves no settings rather than part of them.
+                this.Clear();
             }
         }
 

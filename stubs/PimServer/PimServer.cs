@@ -44,7 +44,7 @@ class PimServer
                     answer = Route(context.Request.HttpMethod, context.Request.Url.AbsolutePath.Trim('/').Split('/'),
                         body.Length > 0 ? json.Deserialize<Dictionary<string, object>>(body) : new Dictionary<string, object>());
                 }
-                catch (KeyNotFoundException e)
+                catch (Exception e) when (e is KeyNotFoundException || e is ArgumentException)
                 {
                     answer = Fail(e.Message);
                 }

@@ -1,6 +1,7 @@
 // Stand-in for the SCOM SDK (Microsoft.EnterpriseManagement): SCOM is a server that commands other
 // machines, so this keeps its management group in one XML file, named by the environment variable
-// SCOM_STATE (else scom-state.xml in the current directory), with only what this pack calls.
+// SCOM_STATE (else scom-state.xml in the current directory), with only what this pack calls. Each
+// connection stands in the file as a Session element until it is disposed.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -29,9 +30,10 @@ namespace Microsoft.EnterpriseManagement
         public SecureString Password { get; set; }
     }
 
-    public class ManagementGroup
+    public class ManagementGroup : IDisposable
     {
         private readonly string statePath;
+        private readonly string session = Guid.NewGuid().ToString();
         internal readonly XElement State;
 
         public ManagementGroup(string serverName) : this(new ManagementGroupConnectionSettings(serverName))
@@ -46,14 +48,34 @@ namespace Microsoft.EnterpriseManagement
             if (!File.Exists(statePath))
                 throw new ServiceNotRunningException("No SCOM state file at " + Path.GetFullPath(statePath));
             State = XDocument.Load(statePath).Root;
+            State.Add(new XElement("Session", new XAttribute("Id", session)));
+            Save();
             IsConnected = true;
+        }
+
+        /// <summary>Ends the session, leaving the rest of the file as other connections wrote it.</summary>
+        public void Dispose()
+        {
+            if (!IsConnected)
+                return;
+            XDocument now = XDocument.Load(statePath);
+            now.Root.Elements("Session").Where(s => (string)s.Attribute("Id") == session).Remove();
+            Write(now);
+            IsConnected = false;
         }
 
         public bool IsConnected { get; private set; }
 
         internal void Save()
         {
-            State.Document.Save(statePath);
+            Write(State.Document);
+        }
+
+        /// <summary>Written beside the file and renamed over it, so that a reader never meets it half written.</summary>
+        private void Write(XDocument state)
+        {
+            state.Save(statePath + ".new");
+            File.Replace(statePath + ".new", statePath, null);
         }
 
         public ReadOnlyCollection<MonitoringAlert> GetMonitoringAlerts(MonitoringAlertCriteria criteria)

@@ -13,11 +13,11 @@ namespace Alririo.Tests
     {
         const string Log = "Alririo Integration Manager";
 
-        static void Configure(string weekMask)
+        static void Configure(string weekMask, string rootManagementServer = "localhost")
         {
             DateTime now = DateTime.Now;
             new XMLLoader.XMLLoader().Save(new List<string> { "root", "admin" }, new List<string> { "admin", "admin" },
-                new List<string> { "127.0.0.1" }, new List<string> { "127.0.0.4" }, "localhost",
+                new List<string> { "127.0.0.1" }, new List<string> { "127.0.0.4" }, rootManagementServer,
                 new List<string> { "localhost" }, new List<string> { "127.0.0.1" }, weekMask, now.Hour.ToString(), now.Minute.ToString());
         }
 
@@ -48,6 +48,21 @@ namespace Alririo.Tests
                 Configure("FE");
                 onTimedEvent.Invoke(service, new object[] { null, null });
                 Assert.Equal(new[] { "127.0.0.2" }, NetworkDevices(state));
+            }
+        }
+
+        [Fact]
+        public void AnUnreachableRootManagementServerLeavesTheBmcAsItIs()
+        {
+            string state = ScomState.New();
+            using (var alririo = StandIn.Bmc("127.0.0.2", "Alririo", "R2000"))
+            {
+                Configure("FE", "no-such-host.invalid");
+                var service = new working();
+                service.dowork();
+                typeof(working).GetMethod("OnTimedEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { null, null });
+                Assert.Empty(NetworkDevices(state));
+                Assert.Null(alririo.Printed("Alert destination"));
             }
         }
 

@@ -41,6 +41,12 @@ namespace Alririo.Tests
                 .Single(o => (string)o.Attribute("Class") == "Alririo.Server.OOB." + component).Elements("Event").ToArray();
         }
 
+        /// <summary>The connections still open on the stand-in's management group.</summary>
+        public static int Sessions(string path)
+        {
+            return Load(path).Root.Elements("Session").Count();
+        }
+
         public static string ResolutionState(string path, string pair)
         {
             return Load(path).Root.Elements("Alert").Single(a => (string)a.Attribute("CustomField1") == pair)

@@ -36,6 +36,8 @@ namespace Alririo.Tests
             Assert.Equal("1", (string)Assert.Single(ScomState.Events(state, "Temperature")).Attribute("Number"));
             Assert.Equal(1, scom.GetAlertID("12_65801", "127.0.0.2", true));
             Assert.Equal(0, scom.GetAlertID("13_65799", "127.0.0.2", true));
+            // Each call closes the connection of the call before.
+            Assert.Equal(1, ScomState.Sessions(state));
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Alririo.Tests
         {
             Environment.SetEnvironmentVariable("SERVICE_CONTROL_DIR", TestEnv.NewDir());
             TestEnv.NewEventLog();
-            Assert.Equal(0, new WindowsServiceHandler.WindowsServiceHandler("missing").StartPIMService());
+            Assert.Equal(-1, new WindowsServiceHandler.WindowsServiceHandler("missing").StartPIMService());
             Assert.True(TestEnv.Logged("Alririo Smart Cloud Integration Pack", "Service:missing can't be started", EventLogEntryType.Warning));
         }
     }

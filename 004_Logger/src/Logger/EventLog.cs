@@ -9,6 +9,8 @@ namespace Logger
 
         }
 
+        // One caller at a time, so the source is created and the instance set only once.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static System.Diagnostics.EventLog GetInstance()
         {
             if (s_EventLog == null)

@@ -16,6 +16,8 @@ namespace WindowsLogger
         /// <summary>
         /// Builds the log on the first call, then returns the same cached instance.
         /// </summary>
+        // One caller at a time, so the source is created and the instance set only once.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static System.Diagnostics.EventLog GetInstance()
         {
             if (s_EventLog == null)
