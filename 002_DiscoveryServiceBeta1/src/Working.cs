@@ -56,13 +56,13 @@ namespace DiscoveryService_Beta1
             // Bit 0 is unused; Monday is 0x02 through Sunday 0x80. Example: a SchedulingWeek of
             // "3E" (0x3E) selects Monday to Friday, so Saturday and Sunday return here.
             bool isScheduledDay =
-                (((DateTime.Now.DayOfWeek).ToString() == DayOfWeek.Monday.ToString()) && ((WDay & 0x02) > 0))
-                || (((DateTime.Now.DayOfWeek).ToString() == DayOfWeek.Tuesday.ToString()) && ((WDay & 0x04) > 0))
-                || (((DateTime.Now.DayOfWeek).ToString() == DayOfWeek.Wednesday.ToString()) && ((WDay & 0x08) > 0))
-                || (((DateTime.Now.DayOfWeek).ToString() == DayOfWeek.Thursday.ToString()) && ((WDay & 0x10) > 0))
-                || (((DateTime.Now.DayOfWeek).ToString() == DayOfWeek.Friday.ToString()) && ((WDay & 0x20) > 0))
-                || (((DateTime.Now.DayOfWeek).ToString() == DayOfWeek.Saturday.ToString()) && ((WDay & 0x40) > 0))
-                || (((DateTime.Now.DayOfWeek).ToString() == DayOfWeek.Sunday.ToString()) && ((WDay & 0x80) > 0));
+                ((DateTime.Now.DayOfWeek == DayOfWeek.Monday) && ((WDay & 0x02) > 0))
+                || ((DateTime.Now.DayOfWeek == DayOfWeek.Tuesday) && ((WDay & 0x04) > 0))
+                || ((DateTime.Now.DayOfWeek == DayOfWeek.Wednesday) && ((WDay & 0x08) > 0))
+                || ((DateTime.Now.DayOfWeek == DayOfWeek.Thursday) && ((WDay & 0x10) > 0))
+                || ((DateTime.Now.DayOfWeek == DayOfWeek.Friday) && ((WDay & 0x20) > 0))
+                || ((DateTime.Now.DayOfWeek == DayOfWeek.Saturday) && ((WDay & 0x40) > 0))
+                || ((DateTime.Now.DayOfWeek == DayOfWeek.Sunday) && ((WDay & 0x80) > 0));
 
             if (!isScheduledDay)
             {
@@ -72,9 +72,9 @@ namespace DiscoveryService_Beta1
             // The timer fires every 60 seconds, so matching the hour and minute lets at most one
             // tick per scheduled minute start a run. The comparison is between strings, so "9"
             // matches an hour of 9, but "09" in the settings never does.
-            if (System.DateTime.Now.Hour.ToString() == configure.SchedulingHour[0].ToString())
+            if (System.DateTime.Now.Hour.ToString() == configure.SchedulingHour[0])
             {
-                if (System.DateTime.Now.Minute.ToString() == configure.SchedulingMinute[0].ToString())
+                if (System.DateTime.Now.Minute.ToString() == configure.SchedulingMinute[0])
                 {
                     d.WriteEntry("<DiscoveryServices> : Schedulely discovery is started.", EventLogEntryType.Information, DiscoveryServiceEventID);
 
@@ -84,7 +84,7 @@ namespace DiscoveryService_Beta1
                     // MgntSVRIP, so IPstart, IPend and MgntSVRIP must have matching counts.
                     for (j = 0; j < configure.IPstart.Count; j++)
                     {
-                        go.RMCP_Ping(configure.IPstart[j].ToString(), configure.IPend[j].ToString());
+                        go.RMCP_Ping(configure.IPstart[j], configure.IPend[j]);
 
                         for (k = 0; k < go.tmpIP.Count; k++)
                         {
@@ -96,7 +96,7 @@ namespace DiscoveryService_Beta1
                                 // Data from the previous address or account is cleared first so
                                 // that IsOwner judges only the reply to this login.
                                 go.Clear_Geted_FRUInfo();
-                                go.GetFRU(go.tmpIP[k].ToString(), configure.BMCaccount[l].ToString(), configure.BMCpassword[l].ToString());
+                                go.GetFRU(go.tmpIP[k], configure.BMCaccount[l], configure.BMCpassword[l]);
 
                                 if (go.IsOwner(OEM_NAME))
                                 {
@@ -106,7 +106,7 @@ namespace DiscoveryService_Beta1
                                         // added a second time, which keeps the list free of
                                         // duplicates and carries over the stored PEF, alert policy
                                         // and destination history.
-                                        if (Temp.BMC_Ip == go.tmpIP[k].ToString())
+                                        if (Temp.BMC_Ip == go.tmpIP[k])
                                         {
                                             AlreadyInBMCList_Index = go.BMC_IP.IndexOf(Temp);
                                             AlreadyInBMCList = true;
@@ -119,11 +119,11 @@ namespace DiscoveryService_Beta1
                                         go.BMC_IP.Add
                                         (new BMC_IP_Info
                                             (
-                                            go.tmpIP[k].ToString(),
+                                            go.tmpIP[k],
                                             go.ProductName,
                                             OEM_NAME,
-                                            configure.BMCaccount[l].ToString(),
-                                            configure.BMCpassword[l].ToString(),
+                                            configure.BMCaccount[l],
+                                            configure.BMCpassword[l],
                                             false,
                                             new ENTRY_CONTENT(0, ""),
                                             new ENTRY_CONTENT(0, ""),
@@ -137,11 +137,11 @@ namespace DiscoveryService_Beta1
                                         go.BMC_IP[AlreadyInBMCList_Index] =
                                             new BMC_IP_Info
                                             (
-                                            go.tmpIP[k].ToString(),
+                                            go.tmpIP[k],
                                             go.ProductName,
                                             OEM_NAME,
-                                            configure.BMCaccount[l].ToString(),
-                                            configure.BMCpassword[l].ToString(),
+                                            configure.BMCaccount[l],
+                                            configure.BMCpassword[l],
                                             true,
                                             go.BMC_IP[AlreadyInBMCList_Index].BMC_HIS_PEF,
                                             go.BMC_IP[AlreadyInBMCList_Index].BMC_HIS_ALERTPOLICE,
@@ -167,7 +167,7 @@ namespace DiscoveryService_Beta1
                             // a device registered earlier in this pass counts as already
                             // monitored. GetMonitorObjects returns null when the connection fails;
                             // the controller is then left as it is until the next run.
-                            this.Monitor_objects = this.GetMonitorObjects(configure.RootMgntSVR[0].ToString());
+                            this.Monitor_objects = this.GetMonitorObjects(configure.RootMgntSVR[0]);
                             if (Monitor_objects == null)
                                 continue;
 
@@ -190,7 +190,7 @@ namespace DiscoveryService_Beta1
                             {
                                 // Alerts from this controller are sent to the management server
                                 // paired with the current range.
-                                go.SetPEF(go.BMC_IP[i].BMC_Ip, configure.MgntSVRIP[j].ToString(), go.BMC_IP[i].BMC_Login_Account, go.BMC_IP[i].BMC_Login_PWD);
+                                go.SetPEF(go.BMC_IP[i].BMC_Ip, configure.MgntSVRIP[j], go.BMC_IP[i].BMC_Login_Account, go.BMC_IP[i].BMC_Login_PWD);
 
                                 // The contents that SetPEF wrote are kept on the entry as its
                                 // history.
@@ -229,7 +229,7 @@ namespace DiscoveryService_Beta1
                     configure.Load();
                     // The weekday mask is re-read as hexadecimal after each run, so a schedule
                     // changed in the settings takes effect from the next run.
-                    WDay = Convert.ToInt32(configure.SchedulingWeek[0].ToString(), 16);
+                    WDay = Convert.ToInt32(configure.SchedulingWeek[0], 16);
 
                     #endregion
 
@@ -279,7 +279,7 @@ namespace DiscoveryService_Beta1
                 
                 // SchedulingWeek[0] must be a hexadecimal string; bad input throws here and is
                 // logged and rethrown below, so the timer is never started.
-                WDay = Convert.ToInt32(configure.SchedulingWeek[0].ToString(), 16);
+                WDay = Convert.ToInt32(configure.SchedulingWeek[0], 16);
                 timer1.Interval = 60000;
                 timer1.Elapsed += new ElapsedEventHandler(OnTimedEvent);
                 timer1.Enabled = true;
@@ -287,7 +287,7 @@ namespace DiscoveryService_Beta1
             }
             catch (Exception configure_ex)
             {
-                d.WriteEntry("<DiscoveryServices> : Unable to load setting files. " + configure_ex.Message.ToString(), EventLogEntryType.FailureAudit, DiscoveryServiceEventID);
+                d.WriteEntry("<DiscoveryServices> : Unable to load setting files. " + configure_ex.Message, EventLogEntryType.FailureAudit, DiscoveryServiceEventID);
                 // Rethrowing makes the service fail to start instead of running without settings.
                 throw configure_ex;
             }

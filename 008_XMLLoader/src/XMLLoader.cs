@@ -101,24 +101,24 @@ namespace XMLLoader
                     XmlNodeList SchedulingList = xmlDoc.SelectNodes("//Scheduling");
                     for (int i = 0; i < BMCList.Count; i++)
                     {
-                        this.BMCaccount.Add(BMCList[i].SelectSingleNode("BMCaccount").InnerText.ToString());
-                        this.BMCpassword.Add(BMCList[i].SelectSingleNode("BMCpassword").InnerText.ToString());
+                        this.BMCaccount.Add(BMCList[i].SelectSingleNode("BMCaccount").InnerText);
+                        this.BMCpassword.Add(BMCList[i].SelectSingleNode("BMCpassword").InnerText);
                     }
 
                     for (int i = 0; i < ConfigureList.Count; i++)
                     {
-                        this.IPstart.Add(ConfigureList[i].SelectSingleNode("IPstart").InnerText.ToString());
-                        this.IPend.Add(ConfigureList[i].SelectSingleNode("IPend").InnerText.ToString());
-                        this.RootMgntSVR.Add(ConfigureList[i].SelectSingleNode("RootMgntSVR").InnerText.ToString());
-                        this.MgntSVR.Add(ConfigureList[i].SelectSingleNode("MgntSVR").InnerText.ToString());
-                        this.MgntSVRIP.Add(ConfigureList[i].SelectSingleNode("MgntSVRIP").InnerText.ToString());
+                        this.IPstart.Add(ConfigureList[i].SelectSingleNode("IPstart").InnerText);
+                        this.IPend.Add(ConfigureList[i].SelectSingleNode("IPend").InnerText);
+                        this.RootMgntSVR.Add(ConfigureList[i].SelectSingleNode("RootMgntSVR").InnerText);
+                        this.MgntSVR.Add(ConfigureList[i].SelectSingleNode("MgntSVR").InnerText);
+                        this.MgntSVRIP.Add(ConfigureList[i].SelectSingleNode("MgntSVRIP").InnerText);
                     }
 
                     for (int i = 0; i < SchedulingList.Count; i++)
                     {
-                        this.SchedulingWeek.Add(SchedulingList[i].SelectSingleNode("SchedulingWeekofDay").InnerText.ToString());
-                        this.SchedulingHour.Add(SchedulingList[i].SelectSingleNode("SchedulingHourofDay").InnerText.ToString());
-                        this.SchedulingMinute.Add(SchedulingList[i].SelectSingleNode("SchedulingMinuteofHour").InnerText.ToString());
+                        this.SchedulingWeek.Add(SchedulingList[i].SelectSingleNode("SchedulingWeekofDay").InnerText);
+                        this.SchedulingHour.Add(SchedulingList[i].SelectSingleNode("SchedulingHourofDay").InnerText);
+                        this.SchedulingMinute.Add(SchedulingList[i].SelectSingleNode("SchedulingMinuteofHour").InnerText);
                     }
                 }
             }
