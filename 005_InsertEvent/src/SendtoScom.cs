@@ -67,13 +67,11 @@ namespace InsertEvent
             mgSettings.Domain = Configure.Domain;
             mgSettings.UserName = Configure.Account;
             mgSettings.Password = new SecureString();
-            char tempChar;
             // The password is copied into a SecureString one character at a time because the
             // connection settings accept only that type.
             foreach (char c in Configure.Password)
             {
-                tempChar = c;
-                mgSettings.Password.AppendChar(tempChar);
+                mgSettings.Password.AppendChar(c);
             }
         }
         /// <summary>
@@ -109,8 +107,6 @@ namespace InsertEvent
             string strAlertName = "";
             string strAlertDescription = "";
             string strBMCIP = "";
-            string strEvent = "";
-            int LevelID = 0;
             try
             {
                 // A new connection is opened on every call, once the previous call's is closed;
@@ -125,18 +121,18 @@ namespace InsertEvent
                     return false;
                 }
             }
-            catch (SocketException error)
+            catch (SocketException)
             {
                 m_EventLog.WriteEntry("Connection Error", EventLogEntryType.Warning);
                 return false;
             }
-            catch (ServiceNotRunningException error)
+            catch (ServiceNotRunningException)
             {
                 m_EventLog.WriteEntry("SDK is not running", EventLogEntryType.Warning);
                 return false;
             }
             //Check Alert exists or not
-            string Event_SensorType = Convert.ToString(SensorNum) + "_" + SpecificTrapNum;
+            string AlertID = Convert.ToString(SensorNum) + "_" + SpecificTrapNum;
             
             // Criteria matches open alerts by address and component type only, not by sensor or
             // trap number, so the query sees every open alert for this component on this
@@ -163,7 +159,7 @@ namespace InsertEvent
                 iSeverity = tempSeverityID;
                 strAlertSeverity = "<AlertSeverity>" + tempSeverityID + "</AlertSeverity>";
                 strAlertDescription = Type + ": " + Event + ", Sensor Number: " + SensorNum ;
-                string SensorType = "";
+                string AlertSeverityName = "";
                 // The outgoing severity is the highest of the asserted severity and every open
                 // alert for the same component and address, so a Warning assertion never lowers a
                 // component that already has a Critical alert. Example: asserting Warning (1)
@@ -172,10 +168,10 @@ namespace InsertEvent
                 {
                     // The alert severity name "Error" has no entry in the severity map and would
                     // fall back to 0, so it is renamed to "Critical" first to count as 2.
-                    SensorType = myMonitoringAlert.Severity.ToString();
-                    if (SensorType == "Error")
-                        SensorType = "Critical";
-                    tempSeverityID = _GetSeverityNum(SensorType);
+                    AlertSeverityName = myMonitoringAlert.Severity.ToString();
+                    if (AlertSeverityName == "Error")
+                        AlertSeverityName = "Critical";
+                    tempSeverityID = _GetSeverityNum(AlertSeverityName);
                     // Deassertion starts from 0 (Healthy), so with no other open alerts on the
                     // component the event reports the component as healthy.
                     if (tempSeverityID > iSeverity)
@@ -186,7 +182,7 @@ namespace InsertEvent
             {
                 //Deassertion
                 strAlertSeverity = "<AlertSeverity>-1</AlertSeverity>";
-                string SensorType = "";
+                string AlertSeverityName = "";
                 strAlertDescription = "Deassertion- " + ObjectDescription + ": " + Event + ", Sensor Number: " + SensorNum;
                 foreach (MonitoringAlert myMonitoringAlert in mycollection)
                 {
@@ -194,17 +190,17 @@ namespace InsertEvent
                     // sensor 12 with trap "256" gives "12_256". Only the alert raised by that same
                     // pair is closed; other open alerts on the component stay open and only feed
                     // the severity.
-                    if (myMonitoringAlert.CustomField1 == Event_SensorType)
+                    if (myMonitoringAlert.CustomField1 == AlertID)
                     {
                         myMonitoringAlert.ResolutionState = (byte)ResolutionState.Closed;
                         myMonitoringAlert.Update("closiing availability alert");
                     }
                     else
                     {
-                        SensorType = myMonitoringAlert.Severity.ToString();
-                        if (SensorType == "Error")
-                            SensorType = "Critical";
-                        int tempSeverityID = _GetSeverityNum(SensorType);
+                        AlertSeverityName = myMonitoringAlert.Severity.ToString();
+                        if (AlertSeverityName == "Error")
+                            AlertSeverityName = "Critical";
+                        int tempSeverityID = _GetSeverityNum(AlertSeverityName);
                         if (tempSeverityID > iSeverity)
                             iSeverity = tempSeverityID;
                     }                                               
@@ -214,7 +210,7 @@ namespace InsertEvent
             strAlertDescription = "<AlertDescription>" + SecurityElement.Escape(strAlertDescription) + "</AlertDescription>";
 
             //=============================================
-            CustomMonitoringEvent tempMonitoringEvent = new CustomMonitoringEvent("Alririo.Server.OOB", (int)iSeverity);
+            CustomMonitoringEvent tempMonitoringEvent = new CustomMonitoringEvent("Alririo.Server.OOB", iSeverity);
 	        // The event text and the address are escaped as XML text; the other fields come from
 	        // the maps and the trap's numbers.
 	        tempMonitoringEvent.EventData = "<Data>" + 
@@ -227,8 +223,7 @@ namespace InsertEvent
                                             "</Data>";
 	        tempMonitoringEvent.Message = new CustomMonitoringEventMessage(strEventMessage);
 	        tempMonitoringEvent.User = "AnyUser";
-            LevelID = 4;
-            tempMonitoringEvent.LevelId = LevelID;
+            tempMonitoringEvent.LevelId = 4;
             // Assumes a class named after the component type exists; an empty result makes
             // collection[0] throw, which is not caught here. "OtherComponents" from an unknown
             // sensor code must also exist as a class.
@@ -274,7 +269,7 @@ namespace InsertEvent
                     }
                 }
             }
-            catch (ObjectNotFoundException oe)
+            catch (ObjectNotFoundException)
             {
             }
              
@@ -312,12 +307,12 @@ namespace InsertEvent
                     return -1;
                 }
             }
-            catch (SocketException error)
+            catch (SocketException)
             {
                 m_EventLog.WriteEntry("Connection Error", EventLogEntryType.Warning);
                 return -1;
             }
-            catch (ServiceNotRunningException error)
+            catch (ServiceNotRunningException)
             {
                 m_EventLog.WriteEntry("SDK is not running", EventLogEntryType.Warning);
                 return -1;
@@ -346,8 +341,7 @@ namespace InsertEvent
             string Type_Ret = "";
             if (m_ObjectMap.TryGetValue(SensorCode, out Type_Ret) == false)
             {
-                Type_Ret = "OtherComponents";
-                return Type_Ret;
+                return "OtherComponents";
             }
 
             return Type_Ret;
@@ -357,8 +351,7 @@ namespace InsertEvent
             string Type_Ret = "";
             if (m_ObjectMap_Description.TryGetValue(SensorCode, out Type_Ret) == false)
             {
-                Type_Ret = "OtherComponents";
-                return Type_Ret;
+                return "OtherComponents";
             }
 
             return Type_Ret;
