@@ -54,8 +54,7 @@ namespace PIM_Client
         {
             using (StreamWriter sw = System.IO.File.AppendText(Global.log_file))
             {
-                log_level MyLogLevel = log_level.DEBUG;
-                MyLogLevel = (log_level)Enum.Parse(typeof(log_level), Global.log_level);
+                log_level MyLogLevel = (log_level)Enum.Parse(typeof(log_level), Global.log_level);
 
                 if (level >= MyLogLevel)
                 {
@@ -137,8 +136,7 @@ namespace PIM_Client
                 string errorMsg = "{\"result\":\"-1\",\"msg\":\"" + HttpUtility.JavaScriptStringEncode(e.Message) + "\"}";
                 var serializer = new JavaScriptSerializer();
                 serializer.RegisterConverters(new JavaScriptConverter[] { new DynamicJsonConverter() });
-                var Response = serializer.Deserialize(errorMsg, typeof(object));
-                return Response;
+                return serializer.Deserialize(errorMsg, typeof(object));
             }
         }
         public void SetBody(HttpWebRequest webrequest, string requestBody)
@@ -165,10 +163,7 @@ namespace PIM_Client
                 serializer.RegisterConverters(new JavaScriptConverter[] { new DynamicJsonConverter() });
 
                 var result = sr.ReadToEnd();
-                var Value = serializer.Deserialize(result, typeof(object));
-
-                dynamic RetVal = Value;
-                return RetVal;
+                return serializer.Deserialize(result, typeof(object));
             }
         }
     }

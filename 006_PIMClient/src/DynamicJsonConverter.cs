@@ -32,7 +32,7 @@ namespace PIM_Client
             {
                 result = new DynamicJsonObject(result as IDictionary<string, object>);
             }
-            else if (result is ArrayList && (object)(result as ArrayList) is IDictionary<string, object>)
+            else if (result is ArrayList && (result as ArrayList) is IDictionary<string, object>)
             {
                 result = new List<DynamicJsonObject>((result as ArrayList).ToArray().Select(x => new DynamicJsonObject(x as IDictionary<string, object>)));
             }
@@ -49,7 +49,7 @@ namespace PIM_Client
                     }
                     else
                     {
-                        objList.Add(f as object);
+                        objList.Add(f);
                     }
 
                 }

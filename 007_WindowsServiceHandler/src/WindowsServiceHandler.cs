@@ -145,10 +145,9 @@ namespace WindowsServiceHandler
             //Sleep for 2 seconds.
             Thread.Sleep(2000);
             //Calling start service
-            int started = StartPIMService();
             // Both steps swallow their own errors, so a failed stop still goes on to a start
             // attempt; the result is the start's.
-            return started;
+            return StartPIMService();
         }
 
         #endregion
