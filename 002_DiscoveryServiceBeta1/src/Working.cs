@@ -23,10 +23,10 @@ namespace DiscoveryService_Beta1
 
         private String OEM_NAME = "Alririo";
         private Int32 DiscoveryServiceEventID = 1;
-        private EventLog d;
+        private EventLog eventLog;
         private Int32 WDay;
 
-        Libv02 go = new Libv02();
+        Libv02 discovery = new Libv02();
 
         private System.Timers.Timer timer1 = new System.Timers.Timer(60000);
 
@@ -76,7 +76,7 @@ namespace DiscoveryService_Beta1
             {
                 if (System.DateTime.Now.Minute.ToString() == configure.SchedulingMinute[0])
                 {
-                    d.WriteEntry("<DiscoveryServices> : Schedulely discovery is started.", EventLogEntryType.Information, DiscoveryServiceEventID);
+                    eventLog.WriteEntry("<DiscoveryServices> : Schedulely discovery is started.", EventLogEntryType.Information, DiscoveryServiceEventID);
 
                     #region RMcP Discovery for Alririo servers.
 
@@ -84,9 +84,9 @@ namespace DiscoveryService_Beta1
                     // MgntSVRIP, so IPstart, IPend and MgntSVRIP must have matching counts.
                     for (j = 0; j < configure.IPstart.Count; j++)
                     {
-                        go.RMCP_Ping(configure.IPstart[j], configure.IPend[j]);
+                        discovery.RMCP_Ping(configure.IPstart[j], configure.IPend[j]);
 
-                        for (k = 0; k < go.tmpIP.Count; k++)
+                        for (k = 0; k < discovery.tmpIP.Count; k++)
                         {
                             // Each configured account and password pair is tried in turn; the
                             // first pair that returns vendor data for this address is kept and the
@@ -95,20 +95,20 @@ namespace DiscoveryService_Beta1
                             {
                                 // Data from the previous address or account is cleared first so
                                 // that IsOwner judges only the reply to this login.
-                                go.Clear_Geted_FRUInfo();
-                                go.GetFRU(go.tmpIP[k], configure.BMCaccount[l], configure.BMCpassword[l]);
+                                discovery.Clear_Geted_FRUInfo();
+                                discovery.GetFRU(discovery.tmpIP[k], configure.BMCaccount[l], configure.BMCpassword[l]);
 
-                                if (go.IsOwner(OEM_NAME))
+                                if (discovery.IsOwner(OEM_NAME))
                                 {
-                                    foreach (BMC_IP_Info Temp in go.BMC_IP)
+                                    foreach (BMC_IP_Info Temp in discovery.BMC_IP)
                                     {
                                         // An address already in the list is replaced rather than
                                         // added a second time, which keeps the list free of
                                         // duplicates and carries over the stored PEF, alert policy
                                         // and destination history.
-                                        if (Temp.BMC_Ip == go.tmpIP[k])
+                                        if (Temp.BMC_Ip == discovery.tmpIP[k])
                                         {
-                                            AlreadyInBMCList_Index = go.BMC_IP.IndexOf(Temp);
+                                            AlreadyInBMCList_Index = discovery.BMC_IP.IndexOf(Temp);
                                             AlreadyInBMCList = true;
                                             break;
                                         }
@@ -116,11 +116,11 @@ namespace DiscoveryService_Beta1
 
                                     if (AlreadyInBMCList == false)
                                     {
-                                        go.BMC_IP.Add
+                                        discovery.BMC_IP.Add
                                         (new BMC_IP_Info
                                             (
-                                            go.tmpIP[k],
-                                            go.ProductName,
+                                            discovery.tmpIP[k],
+                                            discovery.ProductName,
                                             OEM_NAME,
                                             configure.BMCaccount[l],
                                             configure.BMCpassword[l],
@@ -134,18 +134,18 @@ namespace DiscoveryService_Beta1
                                     }
                                     else
                                     {
-                                        go.BMC_IP[AlreadyInBMCList_Index] =
+                                        discovery.BMC_IP[AlreadyInBMCList_Index] =
                                             new BMC_IP_Info
                                             (
-                                            go.tmpIP[k],
-                                            go.ProductName,
+                                            discovery.tmpIP[k],
+                                            discovery.ProductName,
                                             OEM_NAME,
                                             configure.BMCaccount[l],
                                             configure.BMCpassword[l],
                                             true,
-                                            go.BMC_IP[AlreadyInBMCList_Index].BMC_HIS_PEF,
-                                            go.BMC_IP[AlreadyInBMCList_Index].BMC_HIS_ALERTPOLICE,
-                                            go.BMC_IP[AlreadyInBMCList_Index].BMC_HIS_DES
+                                            discovery.BMC_IP[AlreadyInBMCList_Index].BMC_HIS_PEF,
+                                            discovery.BMC_IP[AlreadyInBMCList_Index].BMC_HIS_ALERTPOLICE,
+                                            discovery.BMC_IP[AlreadyInBMCList_Index].BMC_HIS_DES
                                             );
 
                                         break;
@@ -157,9 +157,9 @@ namespace DiscoveryService_Beta1
                             AlreadyInBMCList = false;
                         }
 
-                        go.tmpIP.Clear();
+                        discovery.tmpIP.Clear();
 
-                        for (i = 0; i < go.BMC_IP.Count; i++)
+                        for (i = 0; i < discovery.BMC_IP.Count; i++)
                         {
                             #region Confirm is already in SCOM console
 
@@ -175,7 +175,7 @@ namespace DiscoveryService_Beta1
                             {
                                 // A controller counts as monitored when a network device's display
                                 // name equals its IP address.
-                                if (MOTemp.DisplayName == go.BMC_IP[i].BMC_Ip)
+                                if (MOTemp.DisplayName == discovery.BMC_IP[i].BMC_Ip)
                                 {
                                     AlreadyInSCOMList = true;
                                     break;
@@ -190,19 +190,19 @@ namespace DiscoveryService_Beta1
                             {
                                 // Alerts from this controller are sent to the management server
                                 // paired with the current range.
-                                go.SetPEF(go.BMC_IP[i].BMC_Ip, configure.MgntSVRIP[j], go.BMC_IP[i].BMC_Login_Account, go.BMC_IP[i].BMC_Login_PWD);
+                                discovery.SetPEF(discovery.BMC_IP[i].BMC_Ip, configure.MgntSVRIP[j], discovery.BMC_IP[i].BMC_Login_Account, discovery.BMC_IP[i].BMC_Login_PWD);
 
                                 // The contents that SetPEF wrote are kept on the entry as its
                                 // history.
-                                go.BMC_IP[i].BMC_HIS_PEF = go.InsertPEF_Flage_Content;
-                                go.BMC_IP[i].BMC_HIS_ALERTPOLICE = go.InsertAlert_Flage_Content;
-                                go.BMC_IP[i].BMC_HIS_DES = go.InsertDES_flage_Content;
-                                go.BMC_IP[i].BMC_IsSetPEF = true;
+                                discovery.BMC_IP[i].BMC_HIS_PEF = discovery.InsertPEF_Flage_Content;
+                                discovery.BMC_IP[i].BMC_HIS_ALERTPOLICE = discovery.InsertAlert_Flage_Content;
+                                discovery.BMC_IP[i].BMC_HIS_DES = discovery.InsertDES_flage_Content;
+                                discovery.BMC_IP[i].BMC_IsSetPEF = true;
 
                                 // The device is registered through the local management group, not
                                 // through RootMgntSVR, which is used only for the lookup above.
-                                if (addToScomV01(go.BMC_IP[i].BMC_Ip, go.BMC_IP[i].BMC_Product_Name, OEM_NAME, "localhost"))
-                                    d.WriteEntry("<DiscoveryServices> : Server is discovered. ( BMC IP : " + go.BMC_IP[i].BMC_Ip + ", Product name : " + go.BMC_IP[i].BMC_Product_Name + ".)", EventLogEntryType.Information, DiscoveryServiceEventID);
+                                if (addToScomV01(discovery.BMC_IP[i].BMC_Ip, discovery.BMC_IP[i].BMC_Product_Name, OEM_NAME, "localhost"))
+                                    eventLog.WriteEntry("<DiscoveryServices> : Server is discovered. ( BMC IP : " + discovery.BMC_IP[i].BMC_Ip + ", Product name : " + discovery.BMC_IP[i].BMC_Product_Name + ".)", EventLogEntryType.Information, DiscoveryServiceEventID);
                             }
 
                             // Reset so the next controller is checked from scratch.
@@ -214,9 +214,9 @@ namespace DiscoveryService_Beta1
                         #region Clear RMCP and BMC records
                         // The list is emptied after each range, so the duplicate check above only
                         // covers addresses within a single range.
-                        go.ClearList();           //Clear RMCP responsed IP and BMC IP detail
-                        go.Clear_Geted_FRUInfo();
-                        go.tmpIP.Clear();
+                        discovery.ClearList();           //Clear RMCP responsed IP and BMC IP detail
+                        discovery.Clear_Geted_FRUInfo();
+                        discovery.tmpIP.Clear();
                         #endregion
                     }
 
@@ -224,7 +224,7 @@ namespace DiscoveryService_Beta1
 
                     #region Releasing memory and reloading settings
 
-                    GC.SuppressFinalize(go);
+                    GC.SuppressFinalize(discovery);
                     configure.Clear();
                     configure.Load();
                     // The weekday mask is re-read as hexadecimal after each run, so a schedule
@@ -251,7 +251,7 @@ namespace DiscoveryService_Beta1
                 EventLog.CreateEventSource("Alririo Integration Manager", "Alririo Integration Manager", Environment.MachineName);
             }
 
-            d = new EventLog
+            eventLog = new EventLog
             (
                 "Alririo Integration Manager",   //event log name
                 Environment.MachineName,      //Machine name
@@ -268,14 +268,14 @@ namespace DiscoveryService_Beta1
                 {
                     // Caps the log at 50 MB (51200 KB); when full, entries older than 7 days are
                     // overwritten.
-                    d.MaximumKilobytes = 51200;
-                    d.ModifyOverflowPolicy(System.Diagnostics.OverflowAction.OverwriteOlder, 7);
+                    eventLog.MaximumKilobytes = 51200;
+                    eventLog.ModifyOverflowPolicy(System.Diagnostics.OverflowAction.OverwriteOlder, 7);
                 }
                 catch (NotSupportedException)
                 {
                     // Where the platform doesn't support them, the log keeps its own settings.
                 }
-                d.WriteEntry("<DiscoveryServices> : Service is started.", EventLogEntryType.SuccessAudit, DiscoveryServiceEventID);
+                eventLog.WriteEntry("<DiscoveryServices> : Service is started.", EventLogEntryType.SuccessAudit, DiscoveryServiceEventID);
                 
                 // SchedulingWeek[0] must be a hexadecimal string; bad input throws here and is
                 // logged and rethrown below, so the timer is never started.
@@ -287,7 +287,7 @@ namespace DiscoveryService_Beta1
             }
             catch (Exception configure_ex)
             {
-                d.WriteEntry("<DiscoveryServices> : Unable to load setting files. " + configure_ex.Message, EventLogEntryType.FailureAudit, DiscoveryServiceEventID);
+                eventLog.WriteEntry("<DiscoveryServices> : Unable to load setting files. " + configure_ex.Message, EventLogEntryType.FailureAudit, DiscoveryServiceEventID);
                 // Rethrowing makes the service fail to start instead of running without settings.
                 throw configure_ex;
             }
