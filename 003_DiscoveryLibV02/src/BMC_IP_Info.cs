@@ -105,8 +105,7 @@ namespace Discovery_Lib_V02
             set { _alert = value; }
         }
         /// <summary>
-        /// Has no summary, unlike its siblings. It reads and writes the same way as the other two
-        /// history entries.
+        /// 获取或者设置BMC_HIS_DES属性的值
         /// </summary>
         public ENTRY_CONTENT BMC_HIS_DES
         {
