@@ -339,7 +339,7 @@ namespace DiscoveryService_Beta1
             ManagementGroup mg;
             ManagementServer RootMS;
 
-            #region Create ManagementGroupAdministration and ManagementGBYgroup object.
+            #region Create ManagementGroupAdministration and ManagementGroup object.
 
             try
             {
